@@ -11,6 +11,7 @@ namespace asunshine_vs2008
 
         void IExtensionApplication.Initialize()
         {
+            new ASunshineCommands().Initialize();
         }
 
         void IExtensionApplication.Terminate()

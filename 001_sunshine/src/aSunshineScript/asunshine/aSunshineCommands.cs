@@ -14,6 +14,7 @@ using Autodesk.AutoCAD.Geometry;
 using System.Windows.Forms;
 using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 
+[assembly: CommandClass(typeof(asunshine_vs2008.ASunshineCommands))]
 namespace asunshine_vs2008
 {
     public class ASunshineCommands
