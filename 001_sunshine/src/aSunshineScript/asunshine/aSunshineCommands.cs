@@ -154,7 +154,7 @@ namespace asunshine_vs2008
                 DocumentManager.MdiActiveDocument;
             Database db = doc.Database;
             Editor ed = doc.Editor;
-            ed.WriteMessage("Writing\tmessage\tto\the\tcommand\tline...\n");
+            ed.WriteMessage("Writing\tmessage\tto\tthe\tcommand\tline...\n");
         }
 
         [CommandMethod("MyGroup", "MyPickFirst", "MyPickFirstLocal",
