@@ -49,6 +49,19 @@ namespace asunshine_vs2008.Tests
         }
 
         [Fact]
+        public void ABuildingThatCannotBeTriangulatedGetsNoRoofAndAMessage()
+        {
+            Cad.NewDocument();
+            ObjectId id = Cad.AddBuilding(0, 10, 0, 0, 5, 0, 10, 0);
+            string json = null;
+
+            string output = Cad.Output(() => AsunshineTools.calJsonString(new ASunshineParameters { least_span = 1 }, new List<ObjectId> { id }, out json));
+
+            Assert.Contains("三角形化失败", output);
+            Assert.Empty(JObject.Parse(json)["buildings"][0]["roofindexes"]);
+        }
+
+        [Fact]
         public void AreaCountsTheArcsOfBulgesAndTheClosingArcOnlyWhenClosed()
         {
             // 边长 2 的正方形，第 0、1 段和封口段是向外的半圆

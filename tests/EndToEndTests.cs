@@ -76,6 +76,8 @@ namespace asunshine_vs2008.Tests
                     FormDriver.Find<TextBox>(f, "textBoxLeastSpan").Text = "2";
                     FormDriver.Find<TextBox>(f, "textBoxLeastTime").Text = "10";
                     FormDriver.Find<CheckBox>(f, "checkBoxPlanAndLine").Checked = planAndLine;
+                    FormDriver.Find<TextBox>(f, "textBoxUserName").Text = "zhang";
+                    FormDriver.Find<TextBox>(f, "textBoxPassword").Text = "123456";
                 })
             }.Concat(after.Select(step => step ?? FormDriver.CloseMessage(messages))).ToArray());
             return messages;
@@ -109,7 +111,8 @@ namespace asunshine_vs2008.Tests
             Assert.Equal(8 * 60, at(5, -1));
             Assert.Equal(2, AsunshineTools.getDwgASunshineParameters(ASunshineCommands.DWG_DATA_VERSION).least_span);
             JObject user = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(AsunshineTools.base64SettingFilePath))));
-            Assert.Equal(1, (int)user["cadTotalCalculateTimes"]);
+            Assert.Equal((1, "zhang", "e10adc3949ba59abbe56e057f20f883e"),
+                ((int)user["cadTotalCalculateTimes"], (string)user["userName"], (string)user["userPassRawMD5"]));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -54,15 +55,28 @@ namespace asunshine_vs2008.Tests
             return messages;
         }
 
-        [Fact]
-        public void ALetterInTheGridSpacingIsRefusedBeforeAnythingIsPicked()
+        [Theory]
+        [InlineData("a", "请输入数字。")]
+        [InlineData("0", "网格间距和时间间隔不能小于1。")]
+        public void ABadGridSpacingIsRefusedBeforeAnythingIsPicked(string span, string message)
         {
             Cad.NewDocument();
             Cad.AddBuilding(0, 10, 0, 0, 10, 0, 10, 10, 0, 10);
             Console.SetIn(new StringReader("ALL\n"));
 
-            Assert.Equal(new[] { "请输入数字。" }, Calculate(f => FormDriver.Find<TextBox>(f, "textBoxLeastSpan").Text = "a"));
+            Assert.Equal(new[] { message }, Calculate(f => FormDriver.Find<TextBox>(f, "textBoxLeastSpan").Text = span));
             Assert.Equal("ALL", Console.In.ReadLine());
+        }
+
+        [Fact]
+        public void NoServerToConnectToIsSaid()
+        {
+            Cad.NewDocument();
+            Cad.AddBuilding(0, 10, 0, 0, 10, 0, 10, 10, 0, 10);
+            Console.SetIn(new StringReader("ALL\n"));
+
+            Assert.StartsWith("无法连接日照计算服务器：", Calculate(f => { }).Single());
+            Assert.Null(AsunshineTools.getDwgASunshineParameters(ASunshineCommands.DWG_DATA_VERSION));
         }
 
         [Fact]
