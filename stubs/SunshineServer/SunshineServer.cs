@@ -150,6 +150,7 @@ namespace SunshineServer
             JToken info = sunshine["site_info"];
             int xNum = (int)info["site_grid_x_num"], yNum = (int)info["site_grid_y_num"];
             double calHigh = Number(para["cal_high"]);
+            double left = (double)info["site_ld_floor"][0], bottom = (double)info["site_ld_floor"][1];
             MemoryStream plan = new MemoryStream();
             BinaryWriter planWriter = new BinaryWriter(plan);
             planWriter.Write(IPAddress.HostToNetworkOrder(xNum * yNum));
@@ -159,7 +160,7 @@ namespace SunshineServer
             {
                 for (int j = 0; j < xNum; j++)
                 {
-                    double x = (double)info["site_ld_floor"][0] + j * span, y = (double)info["site_ld_floor"][1] + i * span;
+                    double x = left + j * span, y = bottom + i * span;
                     int steps = buildings.Any(b => Inside(b.points, x, y)) ? -1 : SunnySteps(x, y, calHigh, null, suns, buildings, leastTime, minTime);
                     planWriter.Write(IPAddress.HostToNetworkOrder(steps));
                 }
