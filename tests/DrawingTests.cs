@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Colors;
 using Autodesk.AutoCAD.DatabaseServices;
 using Xunit;
 
@@ -23,7 +24,7 @@ namespace asunshine_vs2008.Tests
             Assert.Equal(0, fromFile ? file(path, asp) : base64(Convert.ToBase64String(bin), asp));
             Transaction tr = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction();
             ObjectId style = ((TextStyleTable)tr.GetObject(HostApplicationServices.WorkingDatabase.TextStyleTableId, OpenMode.ForRead))["_sunshine_number"];
-            Assert.All(Cad.Texts(), t => Assert.Equal(("_rizhao", style), (t.Layer, t.TextStyleId)));
+            Assert.All(Cad.Texts(), t => Assert.Equal(("_rizhao", style, ColorMethod.ByAci), (t.Layer, t.TextStyleId, t.Color.ColorMethod)));
             return string.Join(" ", Cad.Texts().Select(t => t.Position.X + "," + t.Position.Y + "," + t.Position.Z + "=" + t.TextString));
         }
 

@@ -909,7 +909,7 @@ namespace asunshine_vs2008
                                 acDBText.Layer = sunshineLayerName;
                                 acDBText.TextStyleId = acTxtTbl[numberTextStyleName];
 
-                                acDBText.Color = Color.FromColorIndex(ColorMethod.ByColor, Convert.ToInt16(totalSunHours));
+                                acDBText.Color = Color.FromColorIndex(ColorMethod.ByAci, Convert.ToInt16(totalSunHours));
 
                                 // 放到计算点的中间
                                 acDBText.HorizontalMode = TextHorizontalMode.TextCenter;
@@ -1080,7 +1080,7 @@ namespace asunshine_vs2008
 
                                 //设置文本的颜色
 
-                                acDBText.Color = Color.FromColorIndex(ColorMethod.ByColor, Convert.ToInt16(totalSunHours));
+                                acDBText.Color = Color.FromColorIndex(ColorMethod.ByAci, Convert.ToInt16(totalSunHours));
 
                                 // 放到计算点的中间
                                 acDBText.HorizontalMode = TextHorizontalMode.TextCenter;
@@ -1206,7 +1206,7 @@ namespace asunshine_vs2008
                         //设置文本的颜色
 
 
-                        acDBText.Color = Color.FromColorIndex(ColorMethod.ByColor, Convert.ToInt16(totalSunHours));
+                        acDBText.Color = Color.FromColorIndex(ColorMethod.ByAci, Convert.ToInt16(totalSunHours));
 
                         // 放到计算点的中间
                         acDBText.HorizontalMode = TextHorizontalMode.TextCenter;
@@ -1337,7 +1337,7 @@ namespace asunshine_vs2008
                         //设置文本的颜色
 
 
-                        acDBText.Color = Color.FromColorIndex(ColorMethod.ByColor, Convert.ToInt16(totalSunHours));
+                        acDBText.Color = Color.FromColorIndex(ColorMethod.ByAci, Convert.ToInt16(totalSunHours));
 
                         // 放到计算点的中间
                         acDBText.HorizontalMode = TextHorizontalMode.TextCenter;
