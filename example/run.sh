@@ -5,11 +5,11 @@ set -e
 cd "$(dirname "$0")/.."
 dotnet build asunshine.slnx -v q -nologo
 PORT=${PORT:-8765}
-mono stubs/SunshineServer/bin/Debug/net48/SunshineServer.exe "$PORT" 001_sunshine/src/sunshine/city.txt &
+mono stubs/SunshineServer/bin/Debug/net48/SunshineServer.exe "$PORT" src/city.txt &
 SERVER=$!
 trap 'kill $SERVER' EXIT
 sleep 1
 XVFB=""
 [ -n "${DISPLAY:-}" ] || XVFB="xvfb-run -a"
 ASUNSHINE_SITE_SUNSHINE="http://127.0.0.1:$PORT/sunshine/" $XVFB mono example/bin/Debug/net48/acad.exe \
-    001_sunshine/bin/Debug/net48/asunshine.dll example/buildings.txt
+    src/bin/Debug/net48/asunshine.dll example/buildings.txt
