@@ -141,11 +141,11 @@ namespace asunshine_vs2008
 
             int wanted_height = rt.Height - UP_DOWN_MARGIN * 2;
 
-            int n1 = wanted_width / site_grid_x_num;
+            int multipleX = wanted_width / site_grid_x_num;
 
-            int n2 = wanted_height / site_grid_y_num;
+            int multipleY = wanted_height / site_grid_y_num;
 
-            showMultiple = Math.Min(n1, n2);
+            showMultiple = Math.Min(multipleX, multipleY);
 
             if (showMultiple < 1)
             {
@@ -170,35 +170,35 @@ namespace asunshine_vs2008
 
             Graphics graphics = Graphics.FromImage(sunshineBitmap);
 
-            int diffTimes;
+            int sunMinutes;
 
-            int diffTimesClip;
+            int brushIndex;
 
-            int width;
+            int cellX;
 
             int height = site_grid_y_num * showMultiple;
 
-            int t;
+            int rowY;
 
             for (index = 0; index < totalPointCount; index++)
             {
-                diffTimes = binGrids[index] * time;
+                sunMinutes = binGrids[index] * time;
 
-                diffTimesClip = diffTimes / 60;
+                brushIndex = sunMinutes / 60;
 
-                if (diffTimes < 0)
+                if (sunMinutes < 0)
                 {
-                    diffTimesClip = 9;//黑色
+                    brushIndex = 9;//黑色
                 }
 
                 //up to down y
-                width = index % site_grid_x_num * showMultiple;
+                cellX = index % site_grid_x_num * showMultiple;
 
-                t = (int)(index / site_grid_x_num) * showMultiple;
+                rowY = index / site_grid_x_num * showMultiple;
 
-                int bEdit_y = height - t - showMultiple;
+                int cellY = height - rowY - showMultiple;
 
-                graphics.FillRectangle(brushs[diffTimesClip], width, bEdit_y, showMultiple, showMultiple);
+                graphics.FillRectangle(brushs[brushIndex], cellX, cellY, showMultiple, showMultiple);
 
             }
 
@@ -217,18 +217,18 @@ namespace asunshine_vs2008
 
             panelButton.Location = new Point(btnLeftStart, site_grid_y_num * showMultiple + 15);
 
-            int wWideW = site_grid_x_num * showMultiple;
+            int formWidth = site_grid_x_num * showMultiple;
 
-            if (wWideW < 250)
+            if (formWidth < 250)
             {
-                wWideW = 250;
+                formWidth = 250;
             }
 
-            int wWideH = site_grid_y_num * showMultiple + 15 + 40;
+            int formHeight = site_grid_y_num * showMultiple + 15 + 40;
 
-            this.Width = wWideW;
+            this.Width = formWidth;
 
-            this.Height = wWideH;
+            this.Height = formHeight;
 
         }
 
@@ -252,23 +252,23 @@ namespace asunshine_vs2008
 
             if (mouseX > 0 && mouseY > 0 && mouseX < site_grid_x_num * showMultiple && mouseY < site_grid_y_num * showMultiple)
             {
-                int k2 = site_grid_y_num - mouseY / showMultiple - 1;
+                int row = site_grid_y_num - mouseY / showMultiple - 1;
 
-                int index = k2 * site_grid_x_num + mouseX / showMultiple;
+                int index = row * site_grid_x_num + mouseX / showMultiple;
 
-                int m7 = binGrids[index] * time;
+                int sunMinutes = binGrids[index] * time;
 
-                if (m7 < 0)
+                if (sunMinutes < 0)
                 {
                     strText = "室内";
                 }
                 else
                 {
-                    int m8 = m7 / 60;
+                    int sunHours = sunMinutes / 60;
 
-                    strText = m8.ToString() +
+                    strText = sunHours.ToString() +
                               ":" +
-                              (m7 % 60).ToString();
+                              (sunMinutes % 60).ToString();
                 }
 
             }
@@ -279,18 +279,18 @@ namespace asunshine_vs2008
 
             StringFormat format = new StringFormat();
 
-            if (Convert.ToInt32(mouseX + 60) < site_grid_x_num * showMultiple)
+            if (mouseX + 60 < site_grid_x_num * showMultiple)
             {
-                graphics.DrawString(strText, font, solidBrush, Convert.ToSingle(mouseX + 8), Convert.ToSingle(mouseY), format);
+                graphics.DrawString(strText, font, solidBrush, mouseX + 8, mouseY, format);
             }
             else
             {
-                graphics.DrawString(strText, font, solidBrush, Convert.ToSingle(mouseX - 60), Convert.ToSingle(mouseY), format);
+                graphics.DrawString(strText, font, solidBrush, mouseX - 60, mouseY, format);
             }
 
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonOK_Click(object sender, EventArgs e)
         {
             isWriteToDwg = true;
 
@@ -298,7 +298,7 @@ namespace asunshine_vs2008
 
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void buttonCancel_Click(object sender, EventArgs e)
         {
             isWriteToDwg = false;
 
@@ -350,7 +350,7 @@ namespace asunshine_vs2008
             this.buttonCancel.TabIndex = 1;
             this.buttonCancel.Text = "不输出";
             this.buttonCancel.UseVisualStyleBackColor = true;
-            this.buttonCancel.Click += new System.EventHandler(this.button2_Click);
+            this.buttonCancel.Click += new System.EventHandler(this.buttonCancel_Click);
             // 
             // buttonOK
             // 
@@ -360,7 +360,7 @@ namespace asunshine_vs2008
             this.buttonOK.TabIndex = 0;
             this.buttonOK.Text = "输出到CAD";
             this.buttonOK.UseVisualStyleBackColor = true;
-            this.buttonOK.Click += new System.EventHandler(this.button1_Click);
+            this.buttonOK.Click += new System.EventHandler(this.buttonOK_Click);
             // 
             // ShowSunshineForm
             // 
