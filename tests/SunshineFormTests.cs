@@ -40,7 +40,7 @@ namespace asunshine_vs2008.Tests
             AsunshineTools.updateDwgASunshineParameters(new ASunshineParameters
             {
                 version = ASunshineCommands.DWG_DATA_VERSION, last_set_time = "", province = 2, city = 1, season = 1, ss_mode = "北京时间",
-                min_time = 10, least_span = 3, least_time = 2, planAndLine = 1, string_1 = ""
+                min_time = 10, least_span = 3, least_time = 2, planAndLine = 1, reserved_string_1 = ""
             });
             Assert.Equal(new[] { "广东", "深圳", "冬至日", "北京时间", "10", "3", "True" }, Shown());
         }

@@ -72,19 +72,19 @@ namespace asunshine_vs2008
 
         public int least_time;
 
-        public string string_1 = "";
+        public string reserved_string_1 = "";
 
         public float calHigh;
 
         public int planAndLine;
 
-        public int int_1;
+        public int reserved_int_1;
 
-        public int int_2;
+        public int reserved_int_2;
 
-        public float float_1;
+        public float reserved_float_1;
 
-        public float float_2;
+        public float reserved_float_2;
 
         public int totalMoveX;
 

@@ -109,22 +109,22 @@ namespace asunshine_vs2008
             ObjectId returnTextStyleId;
             Database db = HostApplicationServices.WorkingDatabase;
             Transaction tr = db.TransactionManager.StartTransaction();
-            TextStyleTable acLyrTbl = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForWrite);
-            if (acLyrTbl.Has(textStyleName))
+            TextStyleTable acTxtTbl = (TextStyleTable)tr.GetObject(db.TextStyleTableId, OpenMode.ForWrite);
+            if (acTxtTbl.Has(textStyleName))
             {
-                returnTextStyleId = acLyrTbl[textStyleName];
+                returnTextStyleId = acTxtTbl[textStyleName];
 
             }
             else
             {
                 // Create our new text style table record...
-                TextStyleTableRecord acLyrTblRec = new TextStyleTableRecord();
+                TextStyleTableRecord acTxtTblRec = new TextStyleTableRecord();
                 // ... and set its properties
-                acLyrTblRec.FileName = shxName;
-                acLyrTblRec.Name = textStyleName;
+                acTxtTblRec.FileName = shxName;
+                acTxtTblRec.Name = textStyleName;
                 // Add the new text style to the text style table
-                returnTextStyleId = acLyrTbl.Add(acLyrTblRec);
-                tr.AddNewlyCreatedDBObject(acLyrTblRec, true);
+                returnTextStyleId = acTxtTbl.Add(acTxtTblRec);
+                tr.AddNewlyCreatedDBObject(acTxtTblRec, true);
             }
             // Save the changes and dispose of the transaction
             tr.Commit();
@@ -164,11 +164,11 @@ namespace asunshine_vs2008
                                                 new TypedValue((int)DxfCode.Int32, asp.least_time),
                                                 new TypedValue((int)DxfCode.Real, asp.calHigh),
                                                 new TypedValue((int)DxfCode.Int32, asp.planAndLine), 
-                                                new TypedValue((int)DxfCode.Int32, asp.int_1),
-                                                new TypedValue((int)DxfCode.Int32, asp.int_2),
-                                                new TypedValue((int)DxfCode.Real, asp.float_1),
-                                                new TypedValue((int)DxfCode.Real, asp.float_2),
-                                                new TypedValue((int)DxfCode.Text, asp.string_1))
+                                                new TypedValue((int)DxfCode.Int32, asp.reserved_int_1),
+                                                new TypedValue((int)DxfCode.Int32, asp.reserved_int_2),
+                                                new TypedValue((int)DxfCode.Real, asp.reserved_float_1),
+                                                new TypedValue((int)DxfCode.Real, asp.reserved_float_2),
+                                                new TypedValue((int)DxfCode.Text, asp.reserved_string_1))
                     };
                     dct.SetAt("ASunshineParameters", xRecord);
                     tr.AddNewlyCreatedDBObject(xRecord, true);
@@ -196,48 +196,29 @@ namespace asunshine_vs2008
                     TypedValue[] tv = xRecord.Data.AsArray();
                     int ver = (int)tv[0].Value;
                     if (rightVersion != ver) { return null; }
-                    string last_set_time = (string)tv[1].Value;
-                    bool is_user_define_site = Convert.ToBoolean(tv[2].Value);
-                    int province = (int)tv[3].Value;
-                    int city = (int)tv[4].Value;
-                    float longitude = Convert.ToSingle(tv[5].Value);
-                    float latitude = Convert.ToSingle(tv[6].Value);
-                    int season = (int)tv[7].Value;
-                    string ss_mode = (string)tv[8].Value;
-                    int min_angle = (int)tv[9].Value;
-                    int min_time = (int)tv[10].Value;
-                    int least_span = (int)tv[11].Value;
-                    int least_time = (int)tv[12].Value;
-                    float calHigh = Convert.ToSingle(tv[13].Value);
-                    int planAndLine = (int)tv[14].Value;
-                    int int_1 = (int)tv[15].Value;
-                    int int_2 = (int)tv[16].Value;
-                    float float_1 = Convert.ToSingle(tv[17].Value);
-                    float float_2 = Convert.ToSingle(tv[18].Value);
-                    string string_1 = (string)tv[19].Value;
 
                     asp.version = ver;
-                    asp.last_set_time = last_set_time;
-                    asp.is_user_define_site = is_user_define_site;
-                    asp.province = province;
-                    asp.city = city;
-                    asp.longitude = longitude;
-                    asp.latitude = latitude;
-                    asp.season = season;
-                    asp.ss_mode = ss_mode;
-                    asp.min_angle = min_angle;
-                    asp.min_time = min_time;
-                    asp.least_span = least_span;
-                    asp.least_time = least_time;
+                    asp.last_set_time = (string)tv[1].Value;
+                    asp.is_user_define_site = Convert.ToBoolean(tv[2].Value);
+                    asp.province = (int)tv[3].Value;
+                    asp.city = (int)tv[4].Value;
+                    asp.longitude = Convert.ToSingle(tv[5].Value);
+                    asp.latitude = Convert.ToSingle(tv[6].Value);
+                    asp.season = (int)tv[7].Value;
+                    asp.ss_mode = (string)tv[8].Value;
+                    asp.min_angle = (int)tv[9].Value;
+                    asp.min_time = (int)tv[10].Value;
+                    asp.least_span = (int)tv[11].Value;
+                    asp.least_time = (int)tv[12].Value;
 
-                    asp.calHigh = calHigh;
-                    asp.planAndLine = planAndLine;
-                    asp.int_1 = int_1;
+                    asp.calHigh = Convert.ToSingle(tv[13].Value);
+                    asp.planAndLine = (int)tv[14].Value;
+                    asp.reserved_int_1 = (int)tv[15].Value;
 
-                    asp.int_2 = int_2;
-                    asp.float_1 = float_1;
-                    asp.float_2 = float_2;
-                    asp.string_1 = string_1;
+                    asp.reserved_int_2 = (int)tv[16].Value;
+                    asp.reserved_float_1 = Convert.ToSingle(tv[17].Value);
+                    asp.reserved_float_2 = Convert.ToSingle(tv[18].Value);
+                    asp.reserved_string_1 = (string)tv[19].Value;
                 }
                 else
                 {
@@ -285,11 +266,9 @@ namespace asunshine_vs2008
                 tr = db.TransactionManager.StartTransaction();
                 using (tr)
                 {
-                    DBObject dbO = tr.GetObject(plineOIds[0], OpenMode.ForWrite);
-                    Polyline pL = dbO as Polyline;
+                    Polyline pL = tr.GetObject(plineOIds[0], OpenMode.ForWrite) as Polyline;
                     if (pL != null)
                     {
-                        int n = pL.NumberOfVertices;
                         Point2d pt2d = pL.GetPoint2dAt(0);
                         rightTopXMax = pt2d.X; leftDownXMin = pt2d.X;
                         rightTopYMax = pt2d.Y; leftDownYMin = pt2d.Y;
@@ -300,8 +279,7 @@ namespace asunshine_vs2008
                     ObjectId plineOId
                     in plineOIds)
                     {
-                        DBObject dbOx = tr.GetObject(plineOId, OpenMode.ForWrite);
-                        Polyline polyline = dbOx as Polyline;
+                        Polyline polyline = tr.GetObject(plineOId, OpenMode.ForWrite) as Polyline;
                         if (lowestZMin > polyline.Elevation)
                         {
                             lowestZMin = polyline.Elevation;
@@ -430,7 +408,7 @@ namespace asunshine_vs2008
 
                     {
                         int i = 0;
-                        foreach (ObjectId plineOIdv in plineOIds)
+                        foreach (ObjectId plineOId in plineOIds)
                         {
                             JObject buildingObj = new JObject();
                             JProperty numPJ = new JProperty("number", i);
@@ -438,8 +416,7 @@ namespace asunshine_vs2008
 
                             // 获取二维polyline  每个楼块必须是createPolyline方法得出来
 
-                            DBObject dbOb = tr.GetObject(plineOIdv, OpenMode.ForWrite);
-                            Polyline pl = dbOb as Polyline;
+                            Polyline pl = tr.GetObject(plineOId, OpenMode.ForWrite) as Polyline;
 
                             // 获取楼块的经纬度范围
                             List<Point2d> pts = new List<Point2d>();
@@ -474,8 +451,8 @@ namespace asunshine_vs2008
                                 // End of for loop
                             }
                             //如果最后一个点和第一个点重复的话就删除最后一个点
-                            Point2d lastPoint = pts[0];
-                            Point2d firstPoint = pts[pts.Count - 1];
+                            Point2d firstPoint = pts[0];
+                            Point2d lastPoint = pts[pts.Count - 1];
                             if ((Math.Abs(lastPoint.X - firstPoint.X) < EPSILON) && (Math.Abs(lastPoint.Y - firstPoint.Y) < EPSILON))
                             {
                                 pts.RemoveAt(pts.Count - 1);
@@ -531,7 +508,7 @@ namespace asunshine_vs2008
                                 outRoofTriangles = poly2tri(pts);
                             }
                             catch (NullReferenceException e)
-                            { ed.WriteMessage("\npline线无法被正确解析，ObjectID: " + plineOIdv.ToString() + "系统信息： " + e.Message); continue; }
+                            { ed.WriteMessage("\npline线无法被正确解析，ObjectID: " + plineOId.ToString() + "系统信息： " + e.Message); continue; }
 
 
                             JArray outRoofIndexes = new JArray();
@@ -546,12 +523,12 @@ namespace asunshine_vs2008
                             JProperty buildingRoofIndexes = new JProperty("roofindexes", outRoofIndexes);
                             buildingObj.Add(buildingRoofIndexes);
 
-                            double calHighXX = pl.Elevation;
+                            double bottomHeight = pl.Elevation;
                             if (asp.calHigh > pl.Elevation)
                             {
-                                calHighXX = asp.calHigh;
+                                bottomHeight = asp.calHigh;
                             }
-                            JProperty buildingHeight = new JProperty("bh", calHighXX);
+                            JProperty buildingHeight = new JProperty("bh", bottomHeight);
                             buildingObj.Add(buildingHeight);
 
                             JProperty buildingSingleArea = new JProperty("i", Convert.ToString(pl.Area)); // 单张对外面面积信息和总建筑面积一样
@@ -675,8 +652,8 @@ namespace asunshine_vs2008
                 siteRUCeil.Add(Convert.ToInt32(right_top_x));
                 siteRUCeil.Add(Convert.ToInt32(right_top_y));
                 siteInfo.Add(new JProperty("site_ru_ceil", siteRUCeil));
-                double radium = Math.Sqrt(((rightTopXMax - leftDownXMin + 20) / 2) * ((rightTopXMax - leftDownXMin + 20) / 2) + ((rightTopYMax - leftDownYMin + 20) / 2) * ((rightTopYMax - leftDownYMin + 20) / 2));
-                siteInfo.Add(new JProperty("site_plan_radius", radium));
+                double radius = Math.Sqrt(((rightTopXMax - leftDownXMin + 20) / 2) * ((rightTopXMax - leftDownXMin + 20) / 2) + ((rightTopYMax - leftDownYMin + 20) / 2) * ((rightTopYMax - leftDownYMin + 20) / 2));
+                siteInfo.Add(new JProperty("site_plan_radius", radius));
                 JArray siteCenterJ = new JArray();
                 siteCenterJ.Add(0);
                 siteCenterJ.Add(0);
@@ -884,10 +861,10 @@ namespace asunshine_vs2008
                         double x = kx + asp.least_span * j;
                         double y = ky + asp.least_span * i;
                         int number = i * ss_grid_x_count + j;
-                        int howMachSun = sunTimesArr[number];
-                        if (howMachSun != -1)
+                        int howManySun = sunTimesArr[number];
+                        if (howManySun != -1)
                         {
-                            int totalSunMinutes = (int)howMachSun * asp.least_time;
+                            int totalSunMinutes = howManySun * asp.least_time;
                             int totalSunHours = totalSunMinutes / 60;
                             string textNumber = totalSunHours.ToString();
                             int number2 = totalSunMinutes % 60;
@@ -1052,10 +1029,10 @@ namespace asunshine_vs2008
 
                         int number = i * ss_grid_x_count + j;
 
-                        int howMachSun = sunTimesArr[number];
-                        if (howMachSun != -1)
+                        int howManySun = sunTimesArr[number];
+                        if (howManySun != -1)
                         {
-                            int totalSunMinutes = (int)howMachSun * asp.least_time;
+                            int totalSunMinutes = howManySun * asp.least_time;
                             int totalSunHours = totalSunMinutes / 60;
                             string textNumber = totalSunHours.ToString();
                             int number2 = totalSunMinutes % 60;
@@ -1177,9 +1154,9 @@ namespace asunshine_vs2008
 
 
                     LineSunshine singleSunshine = sunsArr[i];
-                    int howMachSun = singleSunshine.howManySun;
+                    int howManySun = singleSunshine.howManySun;
 
-                    int totalSunMinutes = (int)howMachSun * asp.least_time;
+                    int totalSunMinutes = howManySun * asp.least_time;
                     int totalSunHours = totalSunMinutes / 60;
                     string textNumber = totalSunHours.ToString();
                     int number2 = totalSunMinutes % 60;
@@ -1308,9 +1285,9 @@ namespace asunshine_vs2008
 
 
                     LineSunshine singleSunshine = sunsArr[i];
-                    int howMachSun = singleSunshine.howManySun;
+                    int howManySun = singleSunshine.howManySun;
 
-                    int totalSunMinutes = (int)howMachSun * asp.least_time;
+                    int totalSunMinutes = howManySun * asp.least_time;
                     int totalSunHours = totalSunMinutes / 60;
                     string textNumber = totalSunHours.ToString();
                     int number2 = totalSunMinutes % 60;
@@ -1401,20 +1378,20 @@ namespace asunshine_vs2008
                 byte[] tempBytes = Convert.FromBase64String(validFileData);
                 string readText = Encoding.UTF8.GetString(tempBytes);
                 //读文件json部分到JObject
-                JObject odExt1 = JObject.Parse(readText);
-                string userName = (string)odExt1.SelectToken("userName");
-                string userPassRawMD5 = (string)odExt1.SelectToken("userPassRawMD5");
+                JObject jsonInFile = JObject.Parse(readText);
+                string userName = (string)jsonInFile.SelectToken("userName");
+                string userPassRawMD5 = (string)jsonInFile.SelectToken("userPassRawMD5");
 
-                calTimeToday = (int)odExt1.SelectToken("cadTodayCalculateTimes");
-                totalCalTime = (int)odExt1.SelectToken("cadTotalCalculateTimes");
-                string oldymmDD = (string)odExt1.SelectToken("yymmdd");
+                calTimeToday = (int)jsonInFile.SelectToken("cadTodayCalculateTimes");
+                totalCalTime = (int)jsonInFile.SelectToken("cadTotalCalculateTimes");
+                string oldyyMMdd = (string)jsonInFile.SelectToken("yymmdd");
                 JObject mainJsonObject = new JObject();
                 JProperty userNameJ = new JProperty("userName", userName);
                 mainJsonObject.Add(userNameJ);
                 JProperty userPassRawMD5J = new JProperty("userPassRawMD5", userPassRawMD5);
                 mainJsonObject.Add(userPassRawMD5J);
 
-                if (oldymmDD == yyMMdd)
+                if (oldyyMMdd == yyMMdd)
                 {
                     JProperty cadTodayTimesJ = new JProperty("cadTodayCalculateTimes", calTimeToday);
                     mainJsonObject.Add(cadTodayTimesJ);
@@ -1492,17 +1469,17 @@ namespace asunshine_vs2008
                 byte[] tempBytes = Convert.FromBase64String(validFileData);
                 string readText = Encoding.UTF8.GetString(tempBytes);
                 //读文件json部分到JObject
-                JObject odExt1 = JObject.Parse(readText);
-                calTimeToday = (int)odExt1.SelectToken("cadTodayCalculateTimes");
-                totalCalTime = (int)odExt1.SelectToken("cadTotalCalculateTimes");
-                string oldymmDD = (string)odExt1.SelectToken("yymmdd");
+                JObject jsonInFile = JObject.Parse(readText);
+                calTimeToday = (int)jsonInFile.SelectToken("cadTodayCalculateTimes");
+                totalCalTime = (int)jsonInFile.SelectToken("cadTotalCalculateTimes");
+                string oldyyMMdd = (string)jsonInFile.SelectToken("yymmdd");
                 JObject mainJsonObject = new JObject();
                 JProperty userNameJ = new JProperty("userName", userName);
                 mainJsonObject.Add(userNameJ);
                 JProperty userPassRawMD5J = new JProperty("userPassRawMD5", userPassRawMD5);
                 mainJsonObject.Add(userPassRawMD5J);
 
-                if (oldymmDD == yyMMdd)
+                if (oldyyMMdd == yyMMdd)
                 {
                     JProperty cadTodayTimesJ = new JProperty("cadTodayCalculateTimes", calTimeToday);
                     mainJsonObject.Add(cadTodayTimesJ);
@@ -1580,20 +1557,20 @@ namespace asunshine_vs2008
                 byte[] tempBytes = Convert.FromBase64String(validFileData);
                 string readText = Encoding.UTF8.GetString(tempBytes);
                 //读文件json部分到JObject
-                JObject odExt1 = JObject.Parse(readText);
-                string userName = (string)odExt1.SelectToken("userName");
-                string userPassRawMD5 = (string)odExt1.SelectToken("userPassRawMD5");
+                JObject jsonInFile = JObject.Parse(readText);
+                string userName = (string)jsonInFile.SelectToken("userName");
+                string userPassRawMD5 = (string)jsonInFile.SelectToken("userPassRawMD5");
 
-                calTimeToday = (int)odExt1.SelectToken("cadTodayCalculateTimes");
-                totalCalTime = (int)odExt1.SelectToken("cadTotalCalculateTimes");
-                string oldymmDD = (string)odExt1.SelectToken("yymmdd");
+                calTimeToday = (int)jsonInFile.SelectToken("cadTodayCalculateTimes");
+                totalCalTime = (int)jsonInFile.SelectToken("cadTotalCalculateTimes");
+                string oldyyMMdd = (string)jsonInFile.SelectToken("yymmdd");
                 JObject mainJsonObject = new JObject();
                 JProperty userNameJ = new JProperty("userName", userName);
                 mainJsonObject.Add(userNameJ);
                 JProperty userPassRawMD5J = new JProperty("userPassRawMD5", userPassRawMD5);
                 mainJsonObject.Add(userPassRawMD5J);
 
-                if (oldymmDD == yyMMdd)
+                if (oldyyMMdd == yyMMdd)
                 {
                     JProperty cadTodayTimesJ = new JProperty("cadTodayCalculateTimes", calTimeToday + 1);
                     mainJsonObject.Add(cadTodayTimesJ);
