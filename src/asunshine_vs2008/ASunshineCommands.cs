@@ -36,8 +36,6 @@ namespace asunshine_vs2008
 
             string customFile = strExeDir + "\\" + "asunshine_2008.cuix";
 
-            string cuiFile = strExeDir + "\\" + "asunshine_2008.cuix";
-
             string mgroup = "快速日照";
 
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
@@ -56,7 +54,7 @@ namespace asunshine_vs2008
             }
             else if (System.IO.File.Exists(customFile)){
                 ed.WriteMessage("\n用户自定义菜单文件 \"" + customFile + "\" 已经有了，加载之。");
-                LoadMyCui(cuiFile);
+                LoadMyCui(customFile);
                 return;
             }
 
@@ -81,7 +79,7 @@ namespace asunshine_vs2008
 
             //保存
             mcs.SaveAs(customFile);
-            LoadMyCui(cuiFile);
+            LoadMyCui(customFile);
         }
 
         private void LoadMyCui(string cuiFile) {
@@ -129,9 +127,7 @@ namespace asunshine_vs2008
             [CommandMethod("rizhao")]
             public void sunshine()
             {
-                ASunshineParameters lastParameters = null;
-
-                lastParameters = AsunshineTools.getDwgASunshineParameters (DWG_DATA_VERSION);
+                ASunshineParameters lastParameters = AsunshineTools.getDwgASunshineParameters (DWG_DATA_VERSION);
                 if (lastParameters != null)
                 {
                     SunshineForm sunshineForm = new SunshineForm(lastParameters);
@@ -195,10 +191,8 @@ namespace asunshine_vs2008
             string trustedPaths = (string)Autodesk.AutoCAD.ApplicationServices.Application.GetSystemVariable("TRUSTEDPATHS");
             string lowerCasedPaths = trustedPaths.ToLower();
 
-            List<string> paths = new List<string>();
-
             //串转数组
-            paths = new List<string>(lowerCasedPaths.Split(new Char[] { ';' }));
+            List<string> paths = new List<string>(lowerCasedPaths.Split(new Char[] { ';' }));
 
             //得到 exe 所在目录
             string codebase = System.Reflection.Assembly.GetExecutingAssembly().Location;
@@ -239,7 +233,6 @@ namespace asunshine_vs2008
         /// <returns></returns>
         public static double GetArea(this Polyline pline)
         {
-            CircularArc2d tempArc = new CircularArc2d();
             double area = 0;
             int last = pline.NumberOfVertices - 1;
             Point2d first = pline.GetPoint2dAt(0);

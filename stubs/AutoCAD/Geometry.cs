@@ -34,8 +34,6 @@ namespace Autodesk.AutoCAD.Geometry
         public double EndAngle { get; }
         public bool IsClockWise { get; }
 
-        public CircularArc2d() { }
-
         public CircularArc2d(double radius, double startAngle, double endAngle, bool isClockWise)
         {
             Radius = radius;
