@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using Xunit;
@@ -14,10 +15,11 @@ namespace asunshine_vs2008.Tests
             // 时间间隔 60 分钟：步数就是小时数
             File.WriteAllBytes(path, Cad.BigEndian(6, 3, 2, 1, -1, 3, 0, 8, 2));
 
+            Bitmap bitmap;
             using (ShowSunshineForm form = new ShowSunshineForm(path, 1, 60))
             {
                 int m = form.showMultiple;
-                Bitmap bitmap = form.sunshineBitmap;
+                bitmap = form.sunshineBitmap;
                 Assert.Equal((3 * m, 2 * m), (bitmap.Width, bitmap.Height));
                 Assert.Equal(Color.FromArgb(255, 0, 0).ToArgb(), bitmap.GetPixel(0, 2 * m - 1).ToArgb());
                 Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(m, 2 * m - 1).ToArgb());
@@ -26,6 +28,19 @@ namespace asunshine_vs2008.Tests
                 Assert.Equal(Color.FromArgb(128, 128, 128).ToArgb(), bitmap.GetPixel(m, 0).ToArgb());
                 Assert.Equal(Color.Yellow.ToArgb(), bitmap.GetPixel(2 * m, 0).ToArgb());
             }
+            // 窗口释放时位图也释放了
+            Assert.Throws<ArgumentException>(() => bitmap.Width);
+        }
+
+        [Fact]
+        public void AMissingOrShortResultFileThrowsAndTheFileIsClosed()
+        {
+            string path = Cad.TempFile();
+            Assert.Throws<FileNotFoundException>(() => new ShowSunshineForm(path, 1, 60));
+
+            File.WriteAllBytes(path, Cad.BigEndian(6, 3, 2, 1));
+            Assert.Throws<EndOfStreamException>(() => new ShowSunshineForm(path, 1, 60));
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
         }
     }
 }

@@ -94,7 +94,7 @@ namespace asunshine_vs2008
             catch (IOException e)
             {
                 Console.WriteLine(e.Message + "\n Cannot open file.");
-                return;
+                throw;
             }
 
             int aint;
@@ -129,7 +129,9 @@ namespace asunshine_vs2008
 
                 Console.WriteLine(e.Message + "\n Cannot read from file.");
 
-                return;
+                file.Close();
+
+                throw;
             }
 
             file.Close();
@@ -201,6 +203,8 @@ namespace asunshine_vs2008
                 graphics.FillRectangle(brushs[brushIndex], cellX, cellY, showMultiple, showMultiple);
 
             }
+
+            graphics.Dispose();
 
             //显示Panel
 
@@ -288,6 +292,12 @@ namespace asunshine_vs2008
                 graphics.DrawString(strText, font, solidBrush, mouseX - 60, mouseY, format);
             }
 
+            font.Dispose();
+
+            solidBrush.Dispose();
+
+            format.Dispose();
+
         }
 
         private void buttonOK_Click(object sender, EventArgs e)
@@ -311,6 +321,17 @@ namespace asunshine_vs2008
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                if (sunshineBitmap != null)
+                {
+                    sunshineBitmap.Dispose();
+                }
+                foreach (SolidBrush brush in brushs)
+                {
+                    brush.Dispose();
+                }
             }
             base.Dispose(disposing);
         }

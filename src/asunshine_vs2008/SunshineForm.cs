@@ -284,8 +284,17 @@ namespace asunshine_vs2008
             //显示结果，输出到CAD
             string plan = (string)answer["plan"];
             string binFilePath = Path.Combine(AsunshineTools.currentExeDir, "sunshine_plan.bin");
-            File.WriteAllBytes(binFilePath, Convert.FromBase64String(plan));
-            ShowSunshineForm showSunshineForm = new ShowSunshineForm(binFilePath, asp.least_span, asp.least_time);
+            ShowSunshineForm showSunshineForm;
+            try
+            {
+                File.WriteAllBytes(binFilePath, Convert.FromBase64String(plan));
+                showSunshineForm = new ShowSunshineForm(binFilePath, asp.least_span, asp.least_time);
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show("不能读取日照计算结果：" + ex.Message, Text);
+                return;
+            }
             Application.ShowModalDialog(this, showSunshineForm, false);
             if (showSunshineForm.isWriteToDwg)
             {
@@ -295,6 +304,7 @@ namespace asunshine_vs2008
                     AsunshineTools.readBinBase64AndDrawSunshinePlanLine((string)answer["line"], asp);
                 }
             }
+            showSunshineForm.Dispose();
 
             asp.version = ASunshineCommands.DWG_DATA_VERSION;
             AsunshineTools.updateDwgASunshineParameters(asp);
