@@ -58,6 +58,13 @@ namespace asunshine_vs2008.Tests
             Cad.NewDocument();
             Assert.Equal(2, AsunshineTools.readBinBase64AndDrawSunshinePlan(Convert.ToBase64String(Cad.BigEndian(4, 2, 2, 75)), asp));
             Assert.Equal(2, AsunshineTools.readBinBase64AndDrawSunshinePlanLine(Convert.ToBase64String(Cad.BigEndian(2, 1.5, 2.5, 3.0, 61, -1.0)), asp));
+            // 读不完的文件也关上了
+            string path = Cad.TempFile();
+            File.WriteAllBytes(path, Cad.BigEndian(4, 2, 2, 75));
+            Assert.Equal(2, AsunshineTools.readBinAndDrawSunshinePlan(path, asp));
+            File.WriteAllBytes(path, Cad.BigEndian(2, 1.5, 2.5, 3.0, 61, -1.0));
+            Assert.Equal(2, AsunshineTools.readBinAndDrawSunshinePlanLine(path, asp));
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
             Assert.Empty(Cad.Texts());
         }
 

@@ -809,6 +809,7 @@ namespace asunshine_vs2008
             catch (IOException e)
             {
                 Console.WriteLine(e.Message + "\n Cannot read from file.");
+                reader.Close();
                 return 2;
             }
 
@@ -1113,6 +1114,7 @@ namespace asunshine_vs2008
             catch (IOException e)
             {
                 Console.WriteLine(e.Message + "\n Cannot read from file.");
+                reader.Close();
                 return 2;
             }
 
