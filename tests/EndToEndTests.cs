@@ -97,8 +97,9 @@ namespace asunshine_vs2008.Tests
         public void RizhaoDrawsTheSunshineOfEveryGridPointOutsideTheBuildings()
         {
             AsunshineTools.getUPTTM();
+            Form shown = null;
 
-            Rizhao(false, FormDriver.Click("ShowSunshineForm", "buttonOK"));
+            Rizhao(false, FormDriver.Click("ShowSunshineForm", "buttonOK", f => shown = f));
 
             List<DBText> texts = Cad.Texts();
             Assert.DoesNotContain(texts, t => Inside(t, 0, 0, 10, 10) || Inside(t, 20, 20, 26, 26));
@@ -110,6 +111,7 @@ namespace asunshine_vs2008.Tests
             Assert.True(at(5, 11) < at(5, -1));
             Assert.Equal(8 * 60, at(5, -1));
             Assert.Equal(2, AsunshineTools.getDwgASunshineParameters(ASunshineCommands.DWG_DATA_VERSION).least_span);
+            Assert.True(shown.IsDisposed);
             JObject user = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(AsunshineTools.base64SettingFilePath))));
             Assert.Equal((1, "zhang", "e10adc3949ba59abbe56e057f20f883e"),
                 ((int)user["cadTotalCalculateTimes"], (string)user["userName"], (string)user["userPassRawMD5"]));
@@ -134,11 +136,13 @@ namespace asunshine_vs2008.Tests
         {
             Global.ProvinceStatic = 1;
 
-            List<string> messages = Rizhao(false, null, FormDriver.Click("SunshineForm", "buttonCancel"));
+            Form form = null;
+            List<string> messages = Rizhao(false, null, FormDriver.Click("SunshineForm", "buttonCancel", f => form = f));
 
             Assert.Equal(new[] { "未知的城市：省份 1，城市 0" }, messages);
             Assert.Empty(Cad.Texts());
             Assert.Null(AsunshineTools.getDwgASunshineParameters(ASunshineCommands.DWG_DATA_VERSION));
+            Assert.True(form.IsDisposed);
         }
     }
 }

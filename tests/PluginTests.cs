@@ -64,11 +64,14 @@ namespace asunshine_vs2008.Tests
         {
             Application.SetSystemVariable("CMDECHO", (short)1);
             Document doc = Cad.NewDocument();
+            string cuiFile = AsunshineTools.currentExeDir + "\\asunshine.cuix";
+            File.Delete(cuiFile);
 
             new ASunshineCommands().AddsSunshineMenu_old();
 
             Assert.Equal(0, Application.GetSystemVariable("CMDECHO"));
-            Assert.Equal("_.cuiload " + AsunshineTools.currentExeDir + "\\asunshine.cuix ", doc.StringsToExecute.First());
+            Assert.Equal("_.cuiload " + cuiFile + " ", doc.StringsToExecute.First());
+            Assert.Contains("ID_MyPop1", File.ReadAllText(cuiFile));
             Assert.Equal("(setvar \"CMDECHO\" 1)(princ) ", doc.StringsToExecute.Last());
         }
 

@@ -117,6 +117,7 @@ namespace asunshine_vs2008
                 strCol.Add("MyPop1");
                 PopMenu mymenu = new PopMenu(menuGroupName, strCol, "ID_MyPop1", mcs.MenuGroup);
 
+                mcs.SaveAs(cuiFile);
                 LoadMyCui(cuiFile);
 
                 //Return the old echo mode and filedia setting
@@ -132,11 +133,13 @@ namespace asunshine_vs2008
                 {
                     SunshineForm sunshineForm = new SunshineForm(lastParameters);
                     Application.ShowModalDialog(null, sunshineForm, false);
+                    sunshineForm.Dispose();
                 }
                 else
                 {
                     SunshineForm sunshineForm = new SunshineForm();
                     Application.ShowModalDialog(null, sunshineForm, false);
+                    sunshineForm.Dispose();
                 }
  
             }
