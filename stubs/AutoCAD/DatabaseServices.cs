@@ -1,5 +1,5 @@
 // AutoCAD .NET API 的简单替身（AutoCAD 是宿主程序，这里不重建）：Autodesk.AutoCAD.DatabaseServices 中插件调用的成员，
-// 以及 example/ 和测试建图要用的几个（new Polyline()、AddVertexAt、Closed、Elevation、Thickness、AppendEntity）。
+// 以及 example/ 和测试建图要用的几个（new Polyline()、AddVertexAt、Closed、Elevation、Thickness、AppendEntity），和 example/ 传 lisp 整数参数用的 DxfCode.Int16。
 // 事务直接交出活的对象，Commit 和 Dispose 什么都不做；Erase 只做标记，删除的对象不再被枚举和查到。
 using System;
 using System.Collections;
@@ -22,6 +22,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         Text = 1,
         Real = 40,
+        Int16 = 70,
         Int32 = 90,
         Bool = 290
     }
